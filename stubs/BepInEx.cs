@@ -8,10 +8,9 @@ using System.IO;
 using System.Linq;
 
 namespace BepInEx {
-[AttributeUsage(AttributeTargets.Class)]
-public class BepInPlugin : Attribute { public string GUID, Name; public BepInPlugin(string guid, string name, string version) { GUID = guid; Name = name; } }
+public class BepInPlugin(string guid, string name, string version) : Attribute { public string GUID = guid, Name = name; }
 [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-public class BepInDependency : Attribute { public enum DependencyFlags { HardDependency = 1 } public BepInDependency(string guid, DependencyFlags flags) { } }
+public class BepInDependency(string guid, BepInDependency.DependencyFlags flags) : Attribute { public enum DependencyFlags { HardDependency = 1 } }
 public abstract class BaseUnityPlugin : UnityEngine.MonoBehaviour {
     public ConfigFile Config { get; }
     protected ManualLogSource Logger { get; }
@@ -23,9 +22,7 @@ public abstract class BaseUnityPlugin : UnityEngine.MonoBehaviour {
 }
 
 namespace BepInEx.Logging {
-public class ManualLogSource {
-    readonly string source;
-    public ManualLogSource(string source) => this.source = source;
+public class ManualLogSource(string source) {
     public void LogInfo(object data) => Log("Info", data); public void LogWarning(object data) => Log("Warning", data); public void LogError(object data) => Log("Error", data);
     void Log(string level, object data) => Console.WriteLine($"[{level,-7}:{source,10}] {data}");
 }
@@ -57,11 +54,10 @@ public sealed class ConfigEntry<T> {
     T value; internal ConfigDescription Description;
     public T Value { get => value; set => this.value = Description.AcceptableValues is { } range ? (T)range.Clamp(value) : value; }
 }
-public class ConfigDescription { public string Description; public AcceptableValueBase AcceptableValues; public ConfigDescription(string description, AcceptableValueBase acceptableValues = null) { Description = description; AcceptableValues = acceptableValues; } }
+public class ConfigDescription(string description, AcceptableValueBase acceptableValues = null) { public string Description = description; public AcceptableValueBase AcceptableValues = acceptableValues; }
 public abstract class AcceptableValueBase { public abstract object Clamp(object value); public abstract string ToDescriptionString(); }
-public class AcceptableValueRange<T> : AcceptableValueBase where T : IComparable {
-    public T MinValue, MaxValue;
-    public AcceptableValueRange(T minValue, T maxValue) { MinValue = minValue; MaxValue = maxValue; }
+public class AcceptableValueRange<T>(T minValue, T maxValue) : AcceptableValueBase where T : IComparable {
+    public T MinValue = minValue, MaxValue = maxValue;
     public override object Clamp(object value) => MinValue.CompareTo(value) > 0 ? MinValue : MaxValue.CompareTo(value) < 0 ? MaxValue : value;
     public override string ToDescriptionString() => $"# Acceptable value range: From {MinValue} to {MaxValue}\n";
 }

@@ -47,6 +47,5 @@ public static class DirectorAPI {
 namespace R2API.Utils {
 public enum CompatibilityLevel { NoNeedForSync, EveryoneMustHaveMod }
 public enum VersionStrictness { DifferentModVersionsAreOk, EveryoneNeedSameModVersion }
-[AttributeUsage(AttributeTargets.Assembly | AttributeTargets.Class)]
-public class NetworkCompatibility : Attribute { public NetworkCompatibility(CompatibilityLevel level, VersionStrictness strictness) { } }
+public class NetworkCompatibility(CompatibilityLevel level, VersionStrictness strictness) : Attribute { }
 }

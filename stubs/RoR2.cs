@@ -24,7 +24,7 @@ public enum AttackerFiltering { Default, NeverHitSelf }
 public enum IngredientTypeIndex { Item, Equipment }
 public enum ConVarFlags { None, SenderMustBeServer }
 public record struct PickupIndex(int value) { public static readonly PickupIndex none = new(-1); }
-public struct UniquePickup { public PickupIndex pickupIndex; public UniquePickup(PickupIndex pickupIndex) => this.pickupIndex = pickupIndex; }
+public struct UniquePickup(PickupIndex pickupIndex) { public PickupIndex pickupIndex = pickupIndex; }
 public struct ProcChainMask { internal ulong modded; }
 public class Xoroshiro128Plus { public Xoroshiro128Plus(ulong seed) { } }
 public struct LayerIndex { public int intVal; public int mask => 1 << intVal; public static readonly LayerIndex world = new() { intVal = 11 }; }
@@ -219,7 +219,6 @@ public class DccsPool : ScriptableObject {
     public class PoolEntry { public DirectorCardCategorySelection dccs; }
 }
 
-[AttributeUsage(AttributeTargets.Method)]
 public class ConCommandAttribute : Attribute { public string commandName, helpText; public ConVarFlags flags; }
 public struct ConCommandArgs { public CharacterBody senderBody; }
 public static class Console {

@@ -67,10 +67,9 @@ public sealed class Transform : Component {
 }
 public class ScriptableObject : Object { public static T CreateInstance<T>() where T : ScriptableObject, new() => new T(); }
 
-public struct Vector2 { public float x, y; public Vector2(float x, float y) { this.x = x; this.y = y; } }
-public struct Vector3 {
-    public float x, y, z;
-    public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
+public struct Vector2(float x, float y) { public float x = x, y = y; }
+public struct Vector3(float x, float y, float z) {
+    public float x = x, y = y, z = z;
     public static Vector3 zero => default; public static Vector3 one => new(1, 1, 1); public static Vector3 up => new(0, 1, 0); public static Vector3 down => new(0, -1, 0); public static Vector3 forward => new(0, 0, 1);
     public static Vector3 operator +(Vector3 a, Vector3 b) => new(a.x + b.x, a.y + b.y, a.z + b.z);
     public static Vector3 operator -(Vector3 a, Vector3 b) => new(a.x - b.x, a.y - b.y, a.z - b.z);
@@ -80,11 +79,10 @@ public struct Vector3 {
     public static Vector3 ProjectOnPlane(Vector3 v, Vector3 n) => v - n * ((v.x * n.x + v.y * n.y + v.z * n.z) / n.sqrMagnitude);
 }
 public struct Quaternion { public static Quaternion identity => default; }
-public struct Rect { public float width, height; public Rect(float x, float y, float width, float height) { this.width = width; this.height = height; } }
-public struct Color32 { public byte r, g, b, a; public Color32(byte r, byte g, byte b, byte a) { this.r = r; this.g = g; this.b = b; this.a = a; } }
-public struct Color {
-    public float r, g, b, a;
-    public Color(float r, float g, float b, float a = 1f) { this.r = r; this.g = g; this.b = b; this.a = a; }
+public struct Rect(float x, float y, float width, float height) { public float width = width, height = height; }
+public struct Color32(byte r, byte g, byte b, byte a) { public byte r = r, g = g, b = b, a = a; }
+public struct Color(float r, float g, float b, float a = 1f) {
+    public float r = r, g = g, b = b, a = a;
     public static Color white => new(1, 1, 1);
     public static Color Lerp(Color x, Color y, float t) => new(x.r + (y.r - x.r) * t, x.g + (y.g - x.g) * t, x.b + (y.b - x.b) * t, x.a + (y.a - x.a) * t);
     static byte Byte(float v) => (byte)Math.Round(Math.Max(0f, Math.Min(1f, v)) * 255f);
@@ -138,8 +136,8 @@ public class Light : Component { public Color color; public float intensity, ran
 
 public enum ParticleSystemGradientMode { Color, Gradient, TwoColors, TwoGradients, RandomColor }
 public enum GradientMode { Blend, Fixed }
-public struct GradientColorKey { public Color color; public float time; public GradientColorKey(Color color, float time) { this.color = color; this.time = time; } }
-public struct GradientAlphaKey { public float alpha, time; public GradientAlphaKey(float alpha, float time) { this.alpha = alpha; this.time = time; } }
+public struct GradientColorKey(Color color, float time) { public Color color = color; public float time = time; }
+public struct GradientAlphaKey(float alpha, float time) { public float alpha = alpha, time = time; }
 public class Gradient {
     GradientColorKey[] colors = new GradientColorKey[0]; GradientAlphaKey[] alphas = new GradientAlphaKey[0];
     public GradientMode mode;
