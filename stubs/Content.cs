@@ -80,8 +80,8 @@ internal static class NativeContent {
         DirectorCard Card(string key, int weight, int stages = 0) => new() { spawnCard = (SpawnCard)Get(key), selectionWeight = weight, minimumStageCompletions = stages, spawnDistance = DirectorCore.MonsterSpawnDistance.Far };
         DccsPool.PoolEntry[] Entries(string name, params DirectorCard[] champions) => name == null ? new DccsPool.PoolEntry[0] : new[] { new DccsPool.PoolEntry { dccs = new DirectorCardCategorySelection { name = name, categories = new DirectorCardCategorySelection.Category[] {
             new() { name = "Champions", selectionWeight = 2f, cards = champions }, new() { name = "Basic Monsters", selectionWeight = 4f, cards = new[] { Card("RoR2/Base/Beetle/cscBeetle.asset", 1) } } } } } };
-        DirectorCard magma = Card(Magma + "cscMagmaWorm.asset", 1), electric = Card(Worm + "cscElectricWorm.asset", scene == "frozenwall" ? 1 : 2, 4);
         bool damp = scene == "dampcavesimple", frozen = scene == "frozenwall";
+        DirectorCard magma = Card(Magma + "cscMagmaWorm.asset", 1), electric = Card(Worm + "cscElectricWorm.asset", frozen ? 1 : 2, 4);
         return new DccsPool { name = "dp" + scene, poolCategories = new[] { new DccsPool.Category { name = "Standard",
             alwaysIncluded = damp ? Entries(null) : frozen ? Entries("dccsFrozenWallMonsters", magma, electric) : Entries("dccsGolemplainsMonsters"),
             includedIfConditionsMet = damp ? Entries("dccsDampCaveMonstersDLC1", magma, electric) : Entries(null), includedIfNoConditionsMet = damp ? Entries("dccsDampCaveMonsters", electric) : Entries(null) } } };
