@@ -16,7 +16,7 @@ namespace GlacialPerforator;
 [BepInDependency("com.bepis.r2api.prefab", BepInDependency.DependencyFlags.HardDependency)]
 [BepInDependency("com.bepis.r2api.director", BepInDependency.DependencyFlags.HardDependency)]
 [BepInDependency("com.bepis.r2api.proctype", BepInDependency.DependencyFlags.HardDependency)]
-[NetworkCompatibility(R2API.Utils.CompatibilityLevel.EveryoneMustHaveMod, R2API.Utils.VersionStrictness.EveryoneNeedSameModVersion)]
+[NetworkCompatibility(CompatibilityLevel.EveryoneMustHaveMod, VersionStrictness.EveryoneNeedSameModVersion)]
 public sealed class Plugin : BaseUnityPlugin {
     public const string Guid = "obdeza.glacialperforator", Version = "0.1.9";
     internal static Plugin Instance;
@@ -50,8 +50,8 @@ public sealed class Plugin : BaseUnityPlugin {
 
     void Verify() {
         try {
-            if (Item.itemIndex == ItemIndex.None || Item.tier != ItemTier.Boss || BodyCatalog.FindBodyIndex("GlacialWormBody") == BodyIndex.None || MasterCatalog.FindMasterIndex("GlacialWormMaster") == RoR2.MasterCatalog.MasterIndex.none) throw new InvalidOperationException("Item or worm catalog registration failed.");
-            if (Worm.DropTable.GeneratePickup(new Xoroshiro128Plus(1)).pickupIndex != RoR2.PickupCatalog.FindPickupIndex(Item.itemIndex)) throw new InvalidOperationException("Worm boss drop table does not resolve Glacial Perforator.");
+            if (Item.itemIndex == ItemIndex.None || Item.tier != ItemTier.Boss || BodyCatalog.FindBodyIndex("GlacialWormBody") == BodyIndex.None || MasterCatalog.FindMasterIndex("GlacialWormMaster") == MasterCatalog.MasterIndex.none) throw new InvalidOperationException("Item or worm catalog registration failed.");
+            if (Worm.DropTable.GeneratePickup(new Xoroshiro128Plus(1)).pickupIndex != PickupCatalog.FindPickupIndex(Item.itemIndex)) throw new InvalidOperationException("Worm boss drop table does not resolve Glacial Perforator.");
             int displays = Visuals.AddDisplays(); Logger.LogInfo("CATALOG CHECK PASSED: yellow item, worm body/master, boss drop, and " + displays + " worn display rule sets.");
         } catch (Exception exception) { Logger.LogError("GLACIAL VALIDATION FAILED: " + exception); }
     }
