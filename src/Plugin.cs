@@ -22,12 +22,12 @@ public sealed class Plugin : BaseUnityPlugin {
     internal static Plugin Instance;
     internal static ItemDef Item, SourceItem;
     internal static ModdedProcType Proc;
-    internal static ConfigEntry<bool> LogProcs;
+    internal static ConfigEntry<bool> LogActivations;
     Harmony harmony;
 
     void Awake() {
         Instance = this;
-        LogProcs = Config.Bind("Debug", "LogActivations", false, "Log item procs and worm frost attacks.");
+        LogActivations = Config.Bind("Debug", "LogActivations", false, "Log item procs and worm frost attacks.");
         bool naturalWorms = Config.Bind("Worm", "EnableNaturalSpawns", true, "Add Glacial Worms to normal pools that already contain Overloading Worms. Restart required.").Value;
         int delta = Config.Bind("Worm", "RallypointDeltaWeightMultiplier", 3, new ConfigDescription("Glacial Worm selection weight multiplier on Rallypoint Delta. 1 restores the normal weight. Existing stage and director-credit requirements still apply. Restart required.", new AcceptableValueRange<int>(1, 10))).Value;
         bool snowballs = Config.Bind("Worm", "EnableSnowballs", true, "Fire arcing snowballs when the Glacial Worm enters and leaves the ground. Restart required.").Value;
@@ -55,7 +55,7 @@ public sealed class Plugin : BaseUnityPlugin {
             int displays = Visuals.AddDisplays(); Logger.LogInfo("CATALOG CHECK PASSED: yellow item, worm body/master, boss drop, and " + displays + " worn display rule sets.");
         } catch (Exception exception) { Logger.LogError("GLACIAL VALIDATION FAILED: " + exception); }
     }
-    internal static void Trace(string text) { if (LogProcs.Value) Instance.Logger.LogInfo(text); }
+    internal static void Trace(string text) { if (LogActivations.Value) Instance.Logger.LogInfo(text); }
     internal static void Warn(string text) => Instance.Logger.LogWarning(text);
     void OnDestroy() { GlobalEventManager.onServerDamageDealt -= Combat.OnDamage; RoR2Application.onLoad -= Verify; Worm.Unregister(); harmony?.UnpatchSelf(); }
 }
