@@ -29,7 +29,7 @@ public sealed class Plugin : BaseUnityPlugin {
         Instance = this;
         LogActivations = Config.Bind("Debug", "LogActivations", false, "Log item procs and worm frost attacks.");
         bool naturalWorms = Config.Bind("Worm", "EnableNaturalSpawns", true, "Add Glacial Worms to normal pools that already contain Overloading Worms. Restart required.").Value;
-        int delta = Config.Bind("Worm", "RallypointDeltaWeightMultiplier", 3, new ConfigDescription("Glacial Worm selection weight multiplier on Rallypoint Delta. 1 restores the normal weight. Existing stage and director-credit requirements still apply. Restart required.", new AcceptableValueRange<int>(1, 10))).Value;
+        int rallypointMultiplier = Config.Bind("Worm", "RallypointDeltaWeightMultiplier", 3, new ConfigDescription("Glacial Worm selection weight multiplier on Rallypoint Delta. 1 restores the normal weight. Existing stage and director-credit requirements still apply. Restart required.", new AcceptableValueRange<int>(1, 10))).Value;
         bool snowballs = Config.Bind("Worm", "EnableSnowballs", true, "Fire arcing snowballs when the Glacial Worm enters and leaves the ground. Restart required.").Value;
         Proc = ProcTypeAPI.ReserveProcType(); Effects.Register();
         SourceItem = Visuals.Load<ItemDef>("RoR2/Base/LightningStrikeOnHit/LightningStrikeOnHit.asset");
@@ -42,7 +42,7 @@ public sealed class Plugin : BaseUnityPlugin {
         LanguageAPI.Add(Item.descriptionToken, "<style=cIsDamage>10%</style> chance on hit to erupt ice shards after <style=cIsUtility>0.35 seconds</style>, dealing <style=cIsDamage>600%</style> <style=cStack>(+600% per stack)</style> TOTAL damage within <style=cIsDamage>6m</style> and <style=cIsUtility>slowing</style> enemies by <style=cIsUtility>80%</style> for <style=cIsUtility>3 seconds</style>.");
         LanguageAPI.Add(Item.loreToken, "The tooth never thawed.\n\nWe wrapped it in cloth, then sealed it in steel. By morning the hinges had frozen solid. Beneath our camp, something enormous shifted in its sleep.");
         Crafting.Register();
-        Worm.Register(naturalWorms, delta, snowballs);
+        Worm.Register(naturalWorms, rallypointMultiplier, snowballs);
         harmony = new Harmony(Guid); harmony.PatchAll(typeof(Plugin).Assembly);
         GlobalEventManager.onServerDamageDealt += Combat.OnDamage; RoR2Application.onLoad += Verify;
         Logger.LogInfo("Glacial Perforator loaded; native Perforator geometry, white/cyan recolor, dedicated Glacial Worm.");

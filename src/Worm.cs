@@ -11,9 +11,9 @@ namespace GlacialPerforator;
 internal static class Worm {
     internal const string NameToken = "GLACIAL_WORM_BODY_NAME";
     internal static GameObject Body, Master; internal static GlacialDropTable DropTable; internal static CharacterSpawnCard Card, Overloading;
-    static int rallypointWeight;
+    static int rallypointMultiplier;
 
-    internal static void Register(bool naturalWorms, int rallypointDelta, bool snowballs) {
+    internal static void Register(bool naturalWorms, int rallypointMultiplier, bool snowballs) {
         Body = PrefabAPI.InstantiateClone(Visuals.Load<GameObject>("RoR2/Base/ElectricWorm/ElectricWormBody.prefab"), "GlacialWormBody", true);
         Body.GetComponent<CharacterBody>().baseNameToken = NameToken; LanguageAPI.Add(NameToken, "Glacial Worm");
         Visuals.FrostModel(Body, true); Visuals.NeutralWormEnvironment(Body);
@@ -25,13 +25,13 @@ internal static class Worm {
         if (!naturalWorms) return;
         Overloading = Visuals.Load<CharacterSpawnCard>("RoR2/Base/ElectricWorm/cscElectricWorm.asset");
         Card = UnityEngine.Object.Instantiate(Overloading); Card.name = "cscGlacialWorm"; Card.prefab = Master;
-        rallypointWeight = rallypointDelta; DirectorAPI.MonsterActions += AddCards;
+        Worm.rallypointMultiplier = rallypointMultiplier; DirectorAPI.MonsterActions += AddCards;
     }
     internal static void Unregister() => DirectorAPI.MonsterActions -= AddCards;
 
     // Beside each Overloading Worm card of the stage's pool, in its category, a Glacial Worm card.
     static void AddCards(DccsPool pool, List<DirectorAPI.DirectorCardHolder> dissonance, DirectorAPI.StageInfo stage) {
-        int multiplier = stage.stage == DirectorAPI.Stage.RallypointDelta ? rallypointWeight : 1;
+        int multiplier = stage.stage == DirectorAPI.Stage.RallypointDelta ? rallypointMultiplier : 1;
         foreach (var dccs in pool.poolCategories.SelectMany(c => c.alwaysIncluded.Concat(c.includedIfConditionsMet).Concat(c.includedIfNoConditionsMet)).Select(e => e.dccs))
             for (int i = 0; i < dccs.categories.Length; i++)
                 foreach (var card in dccs.categories[i].cards.Where(c => c.spawnCard == Overloading).ToArray())
