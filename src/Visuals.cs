@@ -25,8 +25,7 @@ namespace GlacialPerforator
 
         internal static void NeutralWormEnvironment(GameObject root)
         {
-            var volumes = root.GetComponentsInChildren<PostProcessVolume>(true);
-            foreach (var volume in volumes)
+            foreach (var volume in root.GetComponentsInChildren<PostProcessVolume>(true))
             {
                 if (!neutralWormProfile)
                 {
